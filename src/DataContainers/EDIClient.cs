@@ -1,0 +1,6 @@
+namespace Encore.EDI.DataContainers.EDIClient
+{
+    public class PatientSelection
+    {
+    }
+}

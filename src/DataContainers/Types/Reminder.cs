@@ -1,0 +1,10 @@
+namespace Encore.EDI.DataContainers.Types.Reminder
+{
+    public class ReminderDT
+    {
+    }
+
+    public class ReminderInteractionDT
+    {
+    }
+}
