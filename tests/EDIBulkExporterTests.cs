@@ -177,7 +177,7 @@ namespace Encore.BL.EDIBulkExport.Tests
         public void Interaction_stubs_are_left_out_when_TransferCompliance_is_not_1()
         {
             var expected = AddPatient(1, 1);
-            expected.Interactions.RemoveAt(InteractionTables.ToList().IndexOf("InteractionStub"));
+            expected.Interactions.RemoveAt(Array.IndexOf(InteractionTables, "InteractionStub"));
             var exporter = Exporter();
             SetAppSetting("TransferCompliance", "0");
             try
