@@ -710,11 +710,8 @@ namespace Encore.BL.EDIBulkExport
         /// </summary>
         public IList<DeviceStatusDT> GetDeviceStatusData()
         {
-            IList<DeviceStatusDT> deviceStatusList = new List<DeviceStatusDT>();
             IEDIExportDataAccess dataAccess = (IEDIExportDataAccess)DIContext.GetObject("EDIExportDataAccess");
-            deviceStatusList = dataAccess.GetDeviceStatusData();
-
-            return deviceStatusList;
+            return dataAccess.GetDeviceStatusData();
         }
 
         /// <summary>
@@ -1128,8 +1125,7 @@ namespace Encore.BL.EDIBulkExport
             var configFacade = AppConfigFacade.Factory();
             var dbVersion = configFacade.GetCurrentDatabaseVersion();
 
-            string[] version = dbVersion.Split('.');
-            return version;
+            return dbVersion.Split('.');
         }
 
         /// <summary>
